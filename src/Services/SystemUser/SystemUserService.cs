@@ -75,6 +75,18 @@ namespace NET6.UI.Services.SystemUser
         }
 
         /// <summary>
+        /// 按Id查询用户
+        /// </summary>
+        /// <param name="id"></param>
+        /// <returns></returns>
+        public async Task<JsonView> GetUserById(string id)
+        {
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
+            return await (await _http.GetAsync(apiUri + "/" + id)).Content.ReadFromJsonAsync<JsonView>();
+        }
+
+        /// <summary>
         /// 删除
         /// </summary>
         /// <param name="id"></param>

@@ -10,7 +10,6 @@ using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using NET6.Domain.ViewModels;
-using NET6.UI.Services.LoginService;
 
 namespace NET6.UI.Pages.Account.Settings
 {

@@ -329,7 +329,7 @@ namespace NET6.UI.Pages.Cert.CertList
 
                 InvokeAsync(StateHasChanged);
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 _message.Info(e.Message);
             }

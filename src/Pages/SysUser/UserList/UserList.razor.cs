@@ -10,7 +10,6 @@ using NET6.UI.Services.SystemUser;
 using OneOf;
 using System.Linq.Expressions;
 using System.Text.Json;
-using Test_QowItWork.Shared;
 
 namespace NET6.UI.Pages.SysUser.UserList
 {
