@@ -1,0 +1,87 @@
+/*
+ * What the tests share: the API replacement hosted in the test process, a browser localStorage
+ * kept in memory behind IJSRuntime, and a bUnit context whose services are registered as
+ * Program registers them, with an HttpClient that sends every request to the hosted API.
+ */
+extern alias api;
+using AntDesign.ProLayout;
+using Blazored.LocalStorage;
+using Bunit;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using NET6.Domain.Dtos;
+using NET6.Domain.ViewModels;
+using NET6.UI.Services;
+using NET6.UI.Services.Auth;
+using NET6.UI.Services.CategoryService;
+using NET6.UI.Services.CertService;
+using NET6.UI.Services.SystemUser;
+
+namespace NET6.UI.Tests;
+
+public class BrowserStorage : IJSRuntime
+{
+    public Dictionary<string, string> Items { get; } = new();
+
+    public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object[] args) =>
+        InvokeAsync<TValue>(identifier, CancellationToken.None, args);
+
+    public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object[] args)
+    {
+        object result = identifier switch
+        {
+            "localStorage.getItem" => Items.GetValueOrDefault((string)args[0]),
+            "localStorage.setItem" => Items[(string)args[0]] = (string)args[1],
+            "localStorage.removeItem" => Items.Remove((string)args[0]),
+            _ => null
+        };
+        // Ant Design's own calls get an empty object where they read one back, as a page would.
+        return new ValueTask<TValue>(result is TValue value ? value
+            : typeof(TValue).IsClass && typeof(TValue).GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance<TValue>() : default);
+    }
+}
+
+public class AppContext : BunitContext
+{
+    public static readonly WebApplicationFactory<api::NET6.Api.TokenService> Api = new();
+
+    public BrowserStorage Storage { get; } = new();
+
+    public AppContext()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["ApiSettings:BaseUri"] = "http://localhost"
+        }).Build();
+        Services.AddSingleton<IConfiguration>(configuration);
+        Services.AddSingleton<IJSRuntime>(Storage);
+        Services.AddScoped(sp => new HttpClient(Api.Server.CreateHandler()) { BaseAddress = new Uri("http://localhost/") });
+        Services.AddAntDesign();
+        Services.Configure<ProSettings>(configuration.GetSection("ProSettings"));
+        Services.AddScoped<IUserService, UserService>();
+        Services.AddScoped<IAccountService, AccountService>();
+        Services.AddScoped<AuthenticationStateProvider, CustomAuthStateProvider>();
+        Services.AddBlazoredLocalStorage();
+        Services.AddScoped<IAuthService, AuthService>();
+        Services.AddScoped<ICategoryService, CategoryService>();
+        Services.AddScoped<ICertService, CertService>();
+        Services.AddScoped<ISystemUserService, SystemUserService>();
+    }
+
+    public T Get<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>
+    /// Signs in through AuthService and keeps what the login page keeps.
+    /// </summary>
+    public async Task<LoginView> SignIn(string userName = "admin", string password = "admin123")
+    {
+        var result = await Get<IAuthService>().Login(new LoginDto { LoginName = userName, Password = password });
+        await Get<ILocalStorageService>().SetItemAsync("loginUser", result.data);
+        Storage.Items["authToken"] = result.data.AccessToken;
+        return result.data;
+    }
+}
