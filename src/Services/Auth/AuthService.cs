@@ -31,7 +31,7 @@ namespace NET6.UI.Services.Auth
             var result = await _http.PostAsJsonAsync(_apiAuthUri, request);
             var resultData = await result.Content.ReadFromJsonAsync<ResponseView<LoginView>>();
 
-            await _localStorage.SetItemAsStringAsync("refreshToken", resultData.data?.RefreshToken);
+            await _localStorage.SetItemAsStringAsync("refreshToken", resultData.data?.RefreshToken ?? string.Empty);
             return resultData;
         }
 
