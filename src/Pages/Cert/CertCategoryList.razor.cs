@@ -145,6 +145,7 @@ public class CertCategoryList : ComponentBase
             var result = await CategoryService.UpdateCertCategory(_editId, _editModel);
             if (result.Code == 200)
             {
+                await GetCategoryList();
                 await _message.Info("Edit category success.");
             }
             else
@@ -191,7 +192,7 @@ public class CertCategoryList : ComponentBase
                 _message.Info("Add category success.");
                 _visibleAdd = false;
                 await GetCategoryList();
-                certCategoryDto = new CertCategoryDto();//new add
+                _addModel = new CertCategoryDto();
             }
             else
             {
