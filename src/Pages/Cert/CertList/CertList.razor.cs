@@ -144,11 +144,11 @@ namespace NET6.UI.Pages.Cert.CertList
         {
             loading = fileinfo.File.State == UploadState.Uploading;
 
-            var response = fileinfo.File.GetResponse<JsonView>(null);
-
-            _message.Info(response.Data.ToString());
             if (fileinfo.File.State == UploadState.Success)
             {
+                var response = fileinfo.File.GetResponse<JsonView>(null);
+
+                _message.Info(response.Data.ToString());
                 imageUrl = ApiUri + getImgae(response.Data.ToString());
                 model.CertUir = response.Data?.ToString();
             }
@@ -320,9 +320,9 @@ namespace NET6.UI.Pages.Cert.CertList
             try
             {
                 loading = fileinfo.File.State == UploadState.Uploading;
-                var response = fileinfo.File.GetResponse<JsonView>(null);
                 if (fileinfo.File.State == UploadState.Success)
                 {
+                    var response = fileinfo.File.GetResponse<JsonView>(null);
                     EditImageUri = ApiUri + getImgae(response.Data.ToString());
                     _editModel.CertUir = response.Data?.ToString();
                 }
