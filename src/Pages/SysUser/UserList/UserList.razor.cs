@@ -291,7 +291,6 @@ namespace NET6.UI.Pages.SysUser.UserList
 
                     formBuilder.OpenComponent<FormItem>(158);
                     formBuilder.AddAttribute(159, "Label", "IsAdminUser");
-                    formBuilder.AddAttribute(160, "Disabled", "isDisabled");
                     formBuilder.AddAttribute(161, "ChildContent", (RenderFragment)(itemBuilder =>
                     {
                         itemBuilder.OpenComponent<Switch>(163);
