@@ -57,7 +57,16 @@ namespace NET6.UI.Services.Auth
             return authState.User.Identity != null && authState.User.Identity.IsAuthenticated;
         }
 
-        public async Task<bool> RefreshToken()
+        private Task<bool> _refreshing = Task.FromResult(false);
+
+        public Task<bool> RefreshToken()
+        {
+            // Checks that run at the same time (BasicLayout's and a page's UseAuth) share one
+            // refresh: the API takes each refresh token only once.
+            return _refreshing.IsCompleted ? _refreshing = SendRefreshToken() : _refreshing;
+        }
+
+        private async Task<bool> SendRefreshToken()
         {
             var apiUri = new Uri(_config.GetSection("ApiSettings:BaseUri").Value + "/api/auth/refresh");
             var accessToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
