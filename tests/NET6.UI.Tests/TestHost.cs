@@ -7,6 +7,7 @@ extern alias api;
 using AntDesign.ProLayout;
 using Blazored.LocalStorage;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
@@ -44,13 +45,37 @@ public class BrowserStorage : IJSRuntime
     }
 }
 
-public class AppContext : BunitContext
+/// <summary>
+/// Serves the app's own files (the side menu) for requests to the app's host, and sends every
+/// other request to the hosted API.
+/// </summary>
+public class AppHandler : DelegatingHandler
 {
-    public static readonly WebApplicationFactory<api::NET6.Api.TokenService> Api = new();
+    public AppHandler(HttpMessageHandler api) : base(api)
+    {
+    }
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        if (request.RequestUri.Host != "app")
+        {
+            return base.SendAsync(request, cancellationToken);
+        }
+        var file = Path.Combine(System.AppContext.BaseDirectory, "wwwroot", request.RequestUri.AbsolutePath.TrimStart('/'));
+        return Task.FromResult(new HttpResponseMessage { Content = new StringContent(File.ReadAllText(file)) });
+    }
+}
+
+public class AppTestContext : BunitContext
+{
+    /// <summary>
+    /// A fresh API replacement for each test, so that no test sees another's data.
+    /// </summary>
+    public WebApplicationFactory<api::NET6.Api.TokenService> Api { get; } = new();
 
     public BrowserStorage Storage { get; } = new();
 
-    public AppContext()
+    public AppTestContext()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
@@ -59,7 +84,7 @@ public class AppContext : BunitContext
         }).Build();
         Services.AddSingleton<IConfiguration>(configuration);
         Services.AddSingleton<IJSRuntime>(Storage);
-        Services.AddScoped(sp => new HttpClient(Api.Server.CreateHandler()) { BaseAddress = new Uri("http://localhost/") });
+        Services.AddScoped(sp => new HttpClient(new AppHandler(Api.Server.CreateHandler())) { BaseAddress = new Uri("http://app/") });
         Services.AddAntDesign();
         Services.Configure<ProSettings>(configuration.GetSection("ProSettings"));
         Services.AddScoped<IUserService, UserService>();
@@ -73,6 +98,14 @@ public class AppContext : BunitContext
     }
 
     public T Get<T>() => Services.GetRequiredService<T>();
+
+    public string Uri => Get<NavigationManager>().Uri;
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        Api.Dispose();
+    }
 
     /// <summary>
     /// Signs in through AuthService and keeps what the login page keeps.

@@ -1,0 +1,114 @@
+/*
+ * The rules the jobs rest on: reading the signed-in user from the token, deciding whether the
+ * session still holds, the public search's two-field rule, the API's date text and month bounds.
+ */
+using System.Text.Json;
+using AntDesign;
+using Blazored.LocalStorage;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using NET6.Domain.ViewModels;
+using NET6.Infrastructure.Tools;
+using NET6.UI.Services.Auth;
+using Xunit;
+
+namespace NET6.UI.Tests;
+
+public class RuleTests : AppTestContext
+{
+    [Fact]
+    public async Task TheAuthStateHoldsTheTokensClaimsAndSendsItAsBearer()
+    {
+        var user = await SignIn();
+        var state = await Get<AuthenticationStateProvider>().GetAuthenticationStateAsync();
+
+        Assert.True(state.User.Identity.IsAuthenticated);
+        Assert.Equal(user.Id, state.User.FindFirst("id").Value);
+        Assert.Equal("admin", state.User.FindFirst("name").Value);
+        Assert.Equal(user.AccessToken, Get<HttpClient>().DefaultRequestHeaders.Authorization.Parameter);
+    }
+
+    [Fact]
+    public async Task AnUnreadableTokenIsRemovedAndTheUserIsAnonymous()
+    {
+        Storage.Items["authToken"] = "not-a-token";
+        Get<HttpClient>().DefaultRequestHeaders.Authorization = new("Bearer", "earlier");
+
+        var state = await Get<AuthenticationStateProvider>().GetAuthenticationStateAsync();
+
+        Assert.False(state.User.Identity.IsAuthenticated);
+        Assert.False(Storage.Items.ContainsKey("authToken"));
+        Assert.Null(Get<HttpClient>().DefaultRequestHeaders.Authorization);
+    }
+
+    [Fact]
+    public async Task WithoutAStoredUserTheSessionDoesNotHold()
+    {
+        await SignIn();
+        Storage.Items.Remove("loginUser");
+
+        Assert.False(await Get<IAuthService>().IsUserAuthenticated());
+    }
+
+    [Fact]
+    public async Task ChecksAtTheSameTimeShareOneRefreshOfAnExpiredSession()
+    {
+        var user = await SignIn();
+        user.Expires = DateTime.Now.AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss");
+        await Get<ILocalStorageService>().SetItemAsync("loginUser", user);
+
+        var checks = await Task.WhenAll(Get<IAuthService>().IsUserAuthenticated(), Get<IAuthService>().IsUserAuthenticated());
+
+        Assert.Equal(new[] { true, true }, checks);
+        Assert.NotEqual(user.RefreshToken, Storage.Items["refreshToken"]);
+    }
+
+    [Fact]
+    public async Task ARefusedRefreshEndsTheSessionAndRemovesTheTokens()
+    {
+        var user = await SignIn();
+        user.Expires = DateTime.Now.AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss");
+        await Get<ILocalStorageService>().SetItemAsync("loginUser", user);
+        Storage.Items["refreshToken"] = "used-up";
+
+        Assert.False(await Get<IAuthService>().IsUserAuthenticated());
+        Assert.False(Storage.Items.ContainsKey("authToken"));
+        Assert.False(Storage.Items.ContainsKey("refreshToken"));
+    }
+
+    [Fact]
+    public void ThePublicSearchNeedsTwoFilledFieldsAndBlankTextDoesNotCount()
+    {
+        var messages = Render<AntContainer>();
+        IRenderedComponent<IComponent> page = Render<NET6.UI.Pages.HomePage.Index>();
+        var inputs = page.FindAll("form input");
+        inputs[0].Input("Owner");
+        inputs[0].Blur();
+        page.FindAll("form input")[1].Input("   ");
+        page.FindAll("form input")[1].Blur();
+        page.Find("form").Submit();
+
+        messages.WaitForAssertion(() => Assert.Contains("At least two items need to be filled in", messages.Markup));
+        Assert.DoesNotContain("No relevant records", messages.Markup);
+    }
+
+    [Fact]
+    public void DatesTravelAsLocalDateTimeTextBothWays()
+    {
+        var options = new JsonSerializerOptions { Converters = { new DatetimeJsonConverter() } };
+        var date = new DateTime(2026, 3, 7, 14, 5, 9);
+
+        Assert.Equal("\"2026-03-07 14:05:09\"", JsonSerializer.Serialize(date, options));
+        Assert.Equal(date, JsonSerializer.Deserialize<DateTime>("\"2026-03-07 14:05:09\"", options));
+        Assert.Equal(date, JsonSerializer.Deserialize<DateTime>("\"2026-03-07T14:05:09\"", options));
+    }
+
+    [Fact]
+    public void AMonthRunsFromItsFirstMomentToItsLast()
+    {
+        Assert.Equal(new DateTime(2024, 2, 1), CommonFun.MonthStart(new DateTime(2024, 2, 17, 10, 30, 0)));
+        Assert.Equal(new DateTime(2024, 3, 1).AddTicks(-1), CommonFun.MonthEnd(new DateTime(2024, 2, 17, 10, 30, 0)));
+        Assert.Equal(new DateTime(2027, 1, 1).AddTicks(-1), CommonFun.MonthEnd(new DateTime(2026, 12, 31, 23, 59, 59)));
+    }
+}
