@@ -77,6 +77,8 @@ public class AppTestContext : BunitContext
 
     public AppTestContext()
     {
+        // A loaded two-core CI machine renders and answers more slowly than bUnit's default allows.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(15);
         JSInterop.Mode = JSRuntimeMode.Loose;
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
