@@ -91,9 +91,7 @@ public class JobTests : AppTestContext
     [Fact]
     public async Task AnExpiredSessionIsRefreshedAndTheUserStaysSignedIn()
     {
-        var user = await SignIn();
-        user.Expires = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
-        await Get<ILocalStorageService>().SetItemAsync("loginUser", user);
+        var user = await SignInWithExpiredSession();
         Get<NavigationManager>().NavigateTo("/admin/cert/cert-category");
 
         var app = Render<App>();

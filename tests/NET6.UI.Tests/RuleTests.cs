@@ -54,9 +54,7 @@ public class RuleTests : AppTestContext
     [Fact]
     public async Task ChecksAtTheSameTimeShareOneRefreshOfAnExpiredSession()
     {
-        var user = await SignIn();
-        user.Expires = DateTime.Now.AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss");
-        await Get<ILocalStorageService>().SetItemAsync("loginUser", user);
+        var user = await SignInWithExpiredSession();
 
         var checks = await Task.WhenAll(Get<IAuthService>().IsUserAuthenticated(), Get<IAuthService>().IsUserAuthenticated());
 
@@ -67,9 +65,7 @@ public class RuleTests : AppTestContext
     [Fact]
     public async Task ARefusedRefreshEndsTheSessionAndRemovesTheTokens()
     {
-        var user = await SignIn();
-        user.Expires = DateTime.Now.AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss");
-        await Get<ILocalStorageService>().SetItemAsync("loginUser", user);
+        var user = await SignInWithExpiredSession();
         Storage.Items["refreshToken"] = "used-up";
 
         Assert.False(await Get<IAuthService>().IsUserAuthenticated());

@@ -119,4 +119,15 @@ public class AppTestContext : BunitContext
         Storage.Items["authToken"] = result.data.AccessToken;
         return result.data;
     }
+
+    /// <summary>
+    /// Signs in, then marks the stored session as run out, as it stands once its time has passed.
+    /// </summary>
+    public async Task<LoginView> SignInWithExpiredSession()
+    {
+        var user = await SignIn();
+        user.Expires = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
+        await Get<ILocalStorageService>().SetItemAsync("loginUser", user);
+        return user;
+    }
 }
