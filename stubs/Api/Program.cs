@@ -46,8 +46,11 @@ app.Use(async (context, next) =>
 IResult Reply(int code, string msg, object data = null, int? count = null) =>
     Results.Json(new JsonView { Code = code, Msg = msg, Data = data, Count = count }, statusCode: code);
 IResult Ok(object data = null, int? count = null) => Reply(200, "ok", data, count);
-IResult LoginReply(LoginView view, string refusal) =>
-    Results.Json(new ResponseView<LoginView> { code = view == null ? 401 : 200, msg = refusal ?? "ok", data = view }, statusCode: view == null ? 401 : 200);
+IResult LoginReply(LoginView view, string refusal)
+{
+    var code = view == null ? 401 : 200;
+    return Results.Json(new ResponseView<LoginView> { code = code, msg = refusal ?? "ok", data = view }, statusCode: code);
+}
 static T Fill<T>(T target, object dto)
 {
     foreach (var property in dto.GetType().GetProperties())
