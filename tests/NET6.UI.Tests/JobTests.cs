@@ -185,6 +185,7 @@ public class JobTests : AppTestContext
         var category = await AddCategory("Diploma");
         await AddCert("P-1", category, DateTime.Today);
         await AddCert("P-2", category, DateTime.Today, searchable: false);
+        await AddCert("P-3", category, DateTime.Today);
         Storage.Items.Clear();
 
         IRenderedComponent<IComponent> page = Render<NET6.UI.Pages.HomePage.Index>();
@@ -194,6 +195,12 @@ public class JobTests : AppTestContext
         page.WaitForAssertion(() => Assert.Contains("P-1", page.Find(".ant-collapse-header").TextContent));
         page.Find(".ant-collapse-header").Click();
         page.WaitForAssertion(() => Assert.Equal("http://localhost/upload/default/P-1.png", page.Find(".ant-collapse-content img").GetAttribute("src")));
+
+        Type(page, "form .ant-form-item:nth-child(1) input", "Owner P-3");
+        Type(page, "form .ant-form-item:nth-child(3) input", "P-3");
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("P-3", page.Find(".ant-collapse-header").TextContent));
+        Assert.DoesNotContain("P-1", page.Find(".ant-collapse").TextContent);
     }
 
     [Fact]
