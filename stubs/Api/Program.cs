@@ -128,7 +128,7 @@ certs.MapPost("/search", (SearchDto dto, Store store) =>
 certs.MapPost("/query", (QueryDto dto, Store store) =>
 {
     var found = store.Certs.Where(c => (dto.CategoryIds == null || dto.CategoryIds.Length == 0 || dto.CategoryIds.Contains(c.CertCategoryId))
-        && (dto.DateTimes == null || dto.DateTimes.Length < 2 || (c.IssueDate >= dto.DateTimes[0] && c.IssueDate <= dto.DateTimes[1]))).ToList();
+        && (dto.DateTimes == null || dto.DateTimes.Length < 2 || (c.IssueDate >= CommonFun.MonthStart(dto.DateTimes[0]) && c.IssueDate <= CommonFun.MonthEnd(dto.DateTimes[1])))).ToList();
     return Ok(found, found.Count);
 });
 

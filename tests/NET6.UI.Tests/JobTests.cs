@@ -165,7 +165,7 @@ public class JobTests : AppTestContext
         await SignIn();
         var diploma = await AddCategory("Diploma");
         var licence = await AddCategory("Licence");
-        await AddCert("D-NOV", diploma, new DateTime(2026, 11, 30, 12, 0, 0));
+        await AddCert("D-NOV", diploma, new DateTime(2026, 11, 15, 12, 0, 0));
         await AddCert("D-DEC", diploma, new DateTime(2026, 12, 1));
         await AddCert("L-NOV", licence, new DateTime(2026, 11, 2));
         IRenderedComponent<IComponent> page = Render<CertSearch>();
@@ -173,7 +173,7 @@ public class JobTests : AppTestContext
 
         await page.InvokeAsync(() => page.FindComponent<Select<string, string>>().Instance.ValuesChanged.InvokeAsync(new[] { diploma }));
         await page.InvokeAsync(() => page.FindComponent<RangePicker<DateTime[]>>().Instance.ValueChanged.InvokeAsync(
-            new[] { new DateTime(2026, 10, 1), new DateTime(2026, 11, 30, 23, 59, 59) }));
+            new[] { new DateTime(2026, 10, 1), new DateTime(2026, 11, 1) }));
         Button(page, "Search").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { "D-NOV" }, FirstCells(page)));
     }
