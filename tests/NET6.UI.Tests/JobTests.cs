@@ -71,6 +71,15 @@ public class JobTests : AppTestContext
     }
 
     [Fact]
+    public void TheCaptchaIsShownAsAFourDigitCodeInASuccessMessage()
+    {
+        var messages = Render<AntContainer>();
+        var login = Render<Login>();
+        _ = login.InvokeAsync(login.Instance.GetCaptcha);
+        messages.WaitForAssertion(() => Assert.Matches(@"The verification code is: \d{4}$", messages.Find(".ant-message-success").TextContent.Trim()));
+    }
+
+    [Fact]
     public async Task TheFrameSendsAStrangerToSignInAndShowsMenuUserAndFooterUntilLogout()
     {
         RenderFrame().WaitForState(() => Uri.EndsWith("/user/login"));
