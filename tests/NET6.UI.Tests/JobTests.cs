@@ -25,6 +25,7 @@ public class JobTests : AppTestContext
     private static void Type(IRenderedComponent<IComponent> cut, string selector, string text)
     {
         cut.Find(selector).Input(text);
+        cut.Find(selector).Change(text);
         cut.Find(selector).Blur();
     }
 
@@ -121,7 +122,11 @@ public class JobTests : AppTestContext
             OpenModal(page, "Add");
             Type(page, ".ant-modal input[placeholder=name]", name);
             Button(page, "OK", ".ant-modal").Click();
-            page.WaitForAssertion(() => Assert.Contains(name, FirstCells(page)));
+            page.WaitForAssertion(() =>
+            {
+                Assert.Contains(name, FirstCells(page));
+                Assert.Null(page.Find(".ant-modal input[placeholder=name]").GetAttribute("value"));
+            });
         }
 
         page.FindAll("tbody tr").First(r => r.TextContent.Contains("Licence")).QuerySelectorAll("button").First(b => b.TextContent.Trim() == "Edit").Click();
@@ -249,6 +254,7 @@ public class JobTests : AppTestContext
         foreach (var (input, text) in passwords.Zip(new[] { "admin123", "newpw", "newpw" }))
         {
             input.Input(text);
+            input.Change(text);
             input.Blur();
         }
         security.Find("form").Submit();
