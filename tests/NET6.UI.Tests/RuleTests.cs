@@ -1,6 +1,7 @@
 /*
  * The rules the jobs rest on: reading the signed-in user from the token, deciding whether the
- * session still holds, the public search's two-field rule, the API's date text and month bounds.
+ * session still holds, the public search's two-field rule, the API's date text and month bounds,
+ * and a list of more than 50 rows showing its first page.
  */
 using System.Text.Json;
 using AntDesign;
@@ -8,9 +9,12 @@ using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using NET6.Domain.Dtos;
 using NET6.Domain.ViewModels;
 using NET6.Infrastructure.Tools;
+using NET6.UI.Pages.Cert;
 using NET6.UI.Services.Auth;
+using NET6.UI.Services.CategoryService;
 using Xunit;
 
 namespace NET6.UI.Tests;
@@ -106,5 +110,17 @@ public class RuleTests : AppTestContext
         Assert.Equal(new DateTime(2024, 2, 1), CommonFun.MonthStart(new DateTime(2024, 2, 17, 10, 30, 0)));
         Assert.Equal(new DateTime(2024, 3, 1).AddTicks(-1), CommonFun.MonthEnd(new DateTime(2024, 2, 17, 10, 30, 0)));
         Assert.Equal(new DateTime(2027, 1, 1).AddTicks(-1), CommonFun.MonthEnd(new DateTime(2026, 12, 31, 23, 59, 59)));
+    }
+
+    [Fact]
+    public async Task AListOfMoreThanFiftyRowsShowsItsFirstPage()
+    {
+        await SignIn();
+        for (var i = 1; i <= 51; i++)
+            await Get<ICategoryService>().AddCertCategory(new CertCategoryDto { CategoryName = "Category " + i });
+
+        IRenderedComponent<IComponent> page = Render<CertCategoryList>();
+        page.WaitForAssertion(() => Assert.Equal(10, page.FindAll("tbody tr.ant-table-row").Count));
+        Assert.Equal("1", page.Find(".ant-pagination-item-active").TextContent.Trim());
     }
 }
