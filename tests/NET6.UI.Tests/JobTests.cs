@@ -22,7 +22,7 @@ namespace NET6.UI.Tests;
 
 public class JobTests : AppTestContext
 {
-    private static void Type(IRenderedComponent<IComponent> cut, string selector, string text)
+    private static void Type<TComponent>(IRenderedComponent<TComponent> cut, string selector, string text) where TComponent : IComponent
     {
         cut.Find(selector).Input(text);
         cut.Find(selector).Change(text);
@@ -250,12 +250,9 @@ public class JobTests : AppTestContext
 
         page.FindAll(".ant-tabs-tab-btn").First(t => t.TextContent.Contains("Security")).Click();
         var security = page.FindComponent<SecurityView>();
-        var passwords = security.FindAll("input");
-        foreach (var (input, text) in passwords.Zip(new[] { "admin123", "newpw", "newpw" }))
+        foreach (var (item, text) in new[] { (1, "admin123"), (2, "newpw"), (3, "newpw") })
         {
-            input.Input(text);
-            input.Change(text);
-            input.Blur();
+            Type(security, $".ant-form-item:nth-child({item}) input", text);
         }
         security.Find("form").Submit();
         security.WaitForAssertion(() => Assert.Null(security.FindAll("input")[0].GetAttribute("value")));
