@@ -14,7 +14,6 @@ using NET6.UI.Pages.Cert.CertList;
 using NET6.UI.Pages.Exception;
 using NET6.UI.Pages.SysUser.UserList;
 using NET6.UI.Pages.User;
-using NET6.UI.Services.CategoryService;
 using NET6.UI.Services.CertService;
 using Xunit;
 
@@ -43,10 +42,6 @@ public class JobTests : AppTestContext
 
     private IRenderedComponent<IComponent> RenderFrame() =>
         Render<BasicLayout>(p => p.Add(l => l.Body, (RenderFragment)(b => b.AddContent(0, "page body"))));
-
-    private async Task<string> AddCategory(string name) =>
-        System.Text.Json.JsonDocument.Parse((await Get<ICategoryService>().AddCertCategory(new CertCategoryDto { CategoryName = name })).Data.ToString())
-            .RootElement.GetProperty("id").GetString();
 
     private Task AddCert(string no, string categoryId, DateTime issued, bool searchable = true) =>
         Get<ICertService>().AddCert(new CertDto

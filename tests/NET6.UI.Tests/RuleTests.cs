@@ -9,12 +9,10 @@ using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
-using NET6.Domain.Dtos;
 using NET6.Domain.ViewModels;
 using NET6.Infrastructure.Tools;
 using NET6.UI.Pages.Cert;
 using NET6.UI.Services.Auth;
-using NET6.UI.Services.CategoryService;
 using Xunit;
 
 namespace NET6.UI.Tests;
@@ -117,7 +115,7 @@ public class RuleTests : AppTestContext
     {
         await SignIn();
         for (var i = 1; i <= 51; i++)
-            await Get<ICategoryService>().AddCertCategory(new CertCategoryDto { CategoryName = "Category " + i });
+            await AddCategory("Category " + i);
 
         IRenderedComponent<IComponent> page = Render<CertCategoryList>();
         page.WaitForAssertion(() => Assert.Equal(10, page.FindAll("tbody tr.ant-table-row").Count));

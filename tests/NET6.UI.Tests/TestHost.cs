@@ -121,6 +121,13 @@ public class AppTestContext : BunitContext
     }
 
     /// <summary>
+    /// Adds a category through CategoryService and gives back its id.
+    /// </summary>
+    public async Task<string> AddCategory(string name) =>
+        System.Text.Json.JsonDocument.Parse((await Get<ICategoryService>().AddCertCategory(new CertCategoryDto { CategoryName = name })).Data.ToString())
+            .RootElement.GetProperty("id").GetString();
+
+    /// <summary>
     /// Signs in, then marks the stored session as run out, as it stands once its time has passed.
     /// </summary>
     public async Task<LoginView> SignInWithExpiredSession()
