@@ -6,6 +6,7 @@
  * sign-in, refresh and the public certificate search needs a valid, unexpired bearer token.
  * Requests are handled one at a time, so the in-memory lists need no locks.
  */
+using System.Buffers.Text;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -214,8 +215,9 @@ namespace NET6.Api
     }
 
     /// <summary>
-    /// Issues and checks access tokens of three dot-separated base64 parts: a header, the claims
-    /// (id, name, exp) and an HMAC-SHA256 of the first two with the key of the settings.
+    /// Issues and checks access tokens of three dot-separated base64url parts, as a JWT has: a
+    /// header, the claims (id, name, exp) and an HMAC-SHA256 of the first two with the key of the
+    /// settings.
     /// </summary>
     public class TokenService
     {
@@ -260,8 +262,7 @@ namespace NET6.Api
             {
                 return null;
             }
-            var payload = parts[1] + new string('=', (4 - parts[1].Length % 4) % 4);
-            var claims = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(Convert.FromBase64String(payload));
+            var claims = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(Base64Url.DecodeFromChars(parts[1]));
             var expired = claims["exp"].GetInt64() <= DateTimeOffset.Now.ToUnixTimeSeconds();
             return expired && !ignoreExpiry ? null : claims["id"].GetString();
         }
@@ -272,9 +273,8 @@ namespace NET6.Api
             return header.StartsWith("Bearer ") ? Verify(header.Substring(7).Trim()) : null;
         }
 
-        private static string Encode(object value) =>
-            Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(value)).TrimEnd('=');
+        private static string Encode(object value) => Base64Url.EncodeToString(JsonSerializer.SerializeToUtf8Bytes(value));
 
-        private string Sign(string body) => Convert.ToBase64String(HMACSHA256.HashData(_key, Encoding.ASCII.GetBytes(body)));
+        private string Sign(string body) => Base64Url.EncodeToString(HMACSHA256.HashData(_key, Encoding.ASCII.GetBytes(body)));
     }
 }
