@@ -43,11 +43,11 @@ public class JobTests : AppTestContext
     private IRenderedComponent<IComponent> RenderFrame() =>
         Render<BasicLayout>(p => p.Add(l => l.Body, (RenderFragment)(b => b.AddContent(0, "page body"))));
 
-    private Task AddCert(string no, string categoryId, DateTime issued, bool searchable = true) =>
+    private Task AddCert(string no, string categoryId, DateTime issued, bool searchable = true, bool scanned = true) =>
         Get<ICertService>().AddCert(new CertDto
         {
             CertNo = no, CertCategoryId = categoryId, OwnerName = "Owner " + no, OwnerId = "ID-" + no,
-            IssueDate = issued, ExpireDate = issued.AddYears(1), Searchable = searchable, CertUir = "[\"/upload/default/" + no + ".png\"]"
+            IssueDate = issued, ExpireDate = issued.AddYears(1), Searchable = searchable, CertUir = scanned ? "[\"/upload/default/" + no + ".png\"]" : null
         });
 
     [Fact]
@@ -143,10 +143,11 @@ public class JobTests : AppTestContext
         {
             await AddCert($"C{i:00}", category, DateTime.Today);
         }
+        await AddCert("C17", category, DateTime.Today, scanned: false);
         IRenderedComponent<IComponent> page = Render<CertList>();
         page.WaitForAssertion(() => Assert.Equal(15, FirstCells(page).Length));
         page.Find(".ant-pagination-item-2").Click();
-        page.WaitForAssertion(() => Assert.Equal(new[] { "C16" }, FirstCells(page)));
+        page.WaitForAssertion(() => Assert.Equal(new[] { "C16", "C17" }, FirstCells(page)));
 
         Button(page, "Edit").Click();
         page.WaitForAssertion(() => Assert.Equal("http://localhost/upload/default/C16.png", page.Find(".ant-modal img[alt=avatar]").GetAttribute("src")));
@@ -156,7 +157,10 @@ public class JobTests : AppTestContext
 
         await page.InvokeAsync(() => page.FindComponents<Popconfirm>()[0].Instance.OnConfirm.InvokeAsync());
         page.WaitForAssertion(() => Assert.DoesNotContain("C16", FirstCells(page)));
-        Assert.Equal(15, (await Get<ICertService>().GetCertList(1, 100, "")).Count);
+        Assert.Equal(16, (await Get<ICertService>().GetCertList(1, 100, "")).Count);
+        Button(page, "Edit").Click();
+        page.WaitForAssertion(() => Assert.Equal("C17", page.Find(".ant-modal input").GetAttribute("value")));
+        Assert.Empty(page.FindAll(".ant-modal img"));
 
         OpenModal(page, "Add");
         var upload = page.FindComponent<Upload>().Instance;
@@ -194,7 +198,7 @@ public class JobTests : AppTestContext
         var category = await AddCategory("Diploma");
         await AddCert("P-1", category, DateTime.Today);
         await AddCert("P-2", category, DateTime.Today, searchable: false);
-        await AddCert("P-3", category, DateTime.Today);
+        await AddCert("P-3", category, DateTime.Today, scanned: false);
         Storage.Items.Clear();
 
         IRenderedComponent<IComponent> page = Render<NET6.UI.Pages.HomePage.Index>();

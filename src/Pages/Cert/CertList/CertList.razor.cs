@@ -251,7 +251,7 @@ namespace NET6.UI.Pages.Cert.CertList
                 _editModel.Status = model.Status;
 
                 _editModel.CertUir = model.CertUir;
-                EditImageUri = ApiUri + getImgae(model.CertUir);
+                EditImageUri = string.IsNullOrEmpty(model.CertUir) ? string.Empty : ApiUri + getImgae(model.CertUir);
             }
 
             _editVisible = true;
