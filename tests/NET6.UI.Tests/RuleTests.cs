@@ -1,7 +1,8 @@
 /*
  * The rules the jobs rest on: reading the signed-in user from the token, deciding whether the
- * session still holds, the public search's two-field rule, the API's date text and month bounds,
- * and a list of more than 50 rows showing its first page.
+ * session still holds, a list the API still refuses after a refresh, the public search's
+ * two-field rule, the API's date text and month bounds, and a list of more than 50 rows showing
+ * its first page.
  */
 using System.Text.Json;
 using AntDesign;
@@ -9,6 +10,9 @@ using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using NET6.Domain.ViewModels;
 using NET6.Infrastructure.Tools;
 using NET6.UI.Pages.Cert;
@@ -108,6 +112,17 @@ public class RuleTests : AppTestContext
         Assert.Equal(new DateTime(2024, 2, 1), CommonFun.MonthStart(new DateTime(2024, 2, 17, 10, 30, 0)));
         Assert.Equal(new DateTime(2024, 3, 1).AddTicks(-1), CommonFun.MonthEnd(new DateTime(2024, 2, 17, 10, 30, 0)));
         Assert.Equal(new DateTime(2027, 1, 1).AddTicks(-1), CommonFun.MonthEnd(new DateTime(2026, 12, 31, 23, 59, 59)));
+    }
+
+    [Fact]
+    public async Task ACategoryListStillRefusedAfterARefreshSendsTheUserToSignIn()
+    {
+        // Every token this API issues has already run out: each refresh succeeds, each list request is refused.
+        var api = Api.WithWebHostBuilder(b => b.ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string> { ["Auth:TokenMinutes"] = "0" })));
+        Services.AddScoped(sp => new HttpClient(new AppHandler(api.Server.CreateHandler())) { BaseAddress = new Uri("http://app/") });
+        await SignIn();
+
+        Render<CertCategoryList>().WaitForState(() => Uri.EndsWith("/user/login"));
     }
 
     [Fact]

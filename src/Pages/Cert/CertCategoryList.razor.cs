@@ -59,7 +59,7 @@ public class CertCategoryList : ComponentBase
         await GetCategoryList();
     }
 
-    private async Task GetCategoryList()
+    private async Task GetCategoryList(bool retried = false)
     {
         apiUir = new Uri(Configuration.GetSection("ApiSettings:BaseUri").Value + "/api/category");
 
@@ -86,9 +86,9 @@ public class CertCategoryList : ComponentBase
         }
         else
         {
-            if (await AuthService.RefreshToken())
+            if (!retried && await AuthService.RefreshToken())
             {
-                GetCategoryList();
+                await GetCategoryList(true);
             }
             else
             {
