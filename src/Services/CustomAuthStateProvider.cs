@@ -1,6 +1,6 @@
 /*
  * Builds the user's authentication state from the token kept in browser storage under "authToken".
- * The token's middle segment is base64-decoded and each top-level JSON property becomes one claim.
+ * The token's middle segment is base64url-decoded and each top-level JSON property becomes one claim.
  * If that works, the token is also set as the bearer header on the shared HttpClient. If it fails,
  * the stored token is deleted and an anonymous identity is returned. Every call raises the
  * state-changed notification with the result it returns.
@@ -82,7 +82,7 @@ namespace NET6.UI.Services
                 case 2: base64 += "=="; break;
                 case 3: base64 += "="; break;
             }
-            return Convert.FromBase64String(base64);
+            return Convert.FromBase64String(base64.Replace('-', '+').Replace('_', '/'));
         }
     }
 }

@@ -13,10 +13,12 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using NET6.Domain.Dtos;
 using NET6.Domain.ViewModels;
 using NET6.Infrastructure.Tools;
 using NET6.UI.Pages.Cert;
 using NET6.UI.Services.Auth;
+using NET6.UI.Services.SystemUser;
 using Xunit;
 
 namespace NET6.UI.Tests;
@@ -33,6 +35,12 @@ public class RuleTests : AppTestContext
         Assert.Equal(user.Id, state.User.FindFirst("id").Value);
         Assert.Equal("admin", state.User.FindFirst("name").Value);
         Assert.Equal(user.AccessToken, Get<HttpClient>().DefaultRequestHeaders.Authorization.Parameter);
+
+        // This name puts a URL-safe character ('-') into the token's base64url payload.
+        await Get<ISystemUserService>().AddUser(new UserDto { UserName = "bob~~", Password = "bobpw" });
+        await SignIn("bob~~", "bobpw");
+        state = await Get<AuthenticationStateProvider>().GetAuthenticationStateAsync();
+        Assert.Equal("bob~~", state.User.FindFirst("name").Value);
     }
 
     [Fact]
