@@ -138,6 +138,10 @@ public class JobTests : AppTestContext
     public async Task CertificatesArePagedEditedDeletedAndAScanUploadShowsItsPreview()
     {
         await SignIn();
+        IRenderedComponent<IComponent> empty = Render<CertList>();
+        OpenModal(empty, "Add");
+        empty.WaitForAssertion(() => Assert.NotEmpty(empty.FindComponents<Select<string, CertCategoryView>>()));
+
         var category = await AddCategory("Diploma");
         for (var i = 1; i <= 16; i++)
         {

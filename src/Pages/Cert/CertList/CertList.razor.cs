@@ -619,7 +619,7 @@ namespace NET6.UI.Pages.Cert.CertList
         {
             builder.OpenComponent<Select<string, CertCategoryView>>(0);
             builder.AddAttribute(1, "DataSource", _categoryList);
-            builder.AddAttribute(2, "DefaultValue", _categoryList.First().Id);
+            builder.AddAttribute(2, "DefaultValue", _categoryList?.FirstOrDefault()?.Id);
             builder.AddAttribute(3, "ValueName", "Id");
             builder.AddAttribute(4, "LabelName", "CategoryName");
             builder.AddAttribute(5, "Style", "width:120px");

@@ -59,7 +59,7 @@ namespace NET6.UI.Pages.Cert.CertList
 
         protected override async Task OnInitializedAsync()
         {
-            _categoryList = (await _CategoryService.GetCertCategorys()).data;
+            _categoryList = (await _CategoryService.GetCertCategorys()).data ?? new List<CertCategoryView>();
             foreach (var category in _categoryList)
             {
                 // Dictionary.Add throws on a repeated key, so the category ids from the service
