@@ -246,6 +246,9 @@ public class JobTests : AppTestContext
     [Fact]
     public async Task AccountSettingsShowTheUserAndChangeThePassword()
     {
+        var noStoredUser = Render<BaseView>();
+        noStoredUser.WaitForAssertion(() => Assert.Equal("/Images/avatar.png", noStoredUser.Find(".avatar img").GetAttribute("src")));
+
         await SignIn();
         IRenderedComponent<IComponent> page = Render<AccountSettings>();
         page.WaitForAssertion(() => Assert.Equal("Administrator", page.Find(".baseView input").GetAttribute("value")));

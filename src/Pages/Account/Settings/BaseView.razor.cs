@@ -35,7 +35,7 @@ namespace NET6.UI.Pages.Account.Settings
           await base.OnInitializedAsync();
             var user = await   _LocalStorageService.GetItemAsync<LoginView>("loginUser");
            
-            _currentUser=user;
+            _currentUser=user ?? _currentUser;
             _currentUser.Avatar = _currentUser.Avatar ?? "/Images/avatar.png";
         }
     }
