@@ -51,8 +51,9 @@ public class JobTests : AppTestContext
         });
 
     [Fact]
-    public void SignInShowsTheApiMessageOnAWrongPasswordAndStoresTheTokenOnTheRightOne()
+    public void SignInShowsTheApiMessageOnAWrongPasswordAndOnTheRightOneStoresTheTokenAndReturns()
     {
+        Get<NavigationManager>().NavigateTo("/user/login?returnUrl=%2Fadmin%2Fcert%2Fcert-list");
         IRenderedComponent<IComponent> login = Render<Login>();
         Type(login, "input[placeholder=Username]", "admin");
         Type(login, "input[placeholder=Password]", "wrong");
@@ -64,6 +65,7 @@ public class JobTests : AppTestContext
         login.WaitForAssertion(() => Assert.True(Storage.Items.ContainsKey("authToken")));
         Assert.Equal(3, Storage.Items["authToken"].Split('.').Length);
         Assert.Empty(login.FindAll(".ant-alert"));
+        login.WaitForAssertion(() => Assert.EndsWith("/admin/cert/cert-list", Uri));
     }
 
     [Fact]

@@ -111,8 +111,8 @@ namespace NET6.UI.Pages.User
                 await AuthenticationStateProvider.GetAuthenticationStateAsync(); //Query the AuthenticationStateProvider for the authentication state after the login
 
                 #endregion
-                //Redirect to the home page after successful login
-                NavigationManager.NavigateTo("/", forceLoad: false);
+                //Redirect to the page asked for by returnUrl, kept on this site, or else to the home page
+                NavigationManager.NavigateTo(NavigationManager.ToAbsoluteUri(returnUrl).PathAndQuery, forceLoad: false);
             }
             else //Login failed
             {
