@@ -1,8 +1,8 @@
 /*
  * The rules the jobs rest on: reading the signed-in user from the token, deciding whether the
- * session still holds, a list the API still refuses after a refresh, the public search's
- * two-field rule, the API's date text and month bounds, and a list of more than 50 rows showing
- * its first page.
+ * session still holds, a call made with no token, a list the API still refuses after a refresh,
+ * the public search's two-field rule, the API's date text and month bounds, and a list of more
+ * than 50 rows showing its first page.
  */
 using System.Text.Json;
 using AntDesign;
@@ -18,6 +18,7 @@ using NET6.Domain.ViewModels;
 using NET6.Infrastructure.Tools;
 using NET6.UI.Pages.Cert;
 using NET6.UI.Services.Auth;
+using NET6.UI.Services.CertService;
 using NET6.UI.Services.SystemUser;
 using Xunit;
 
@@ -54,6 +55,13 @@ public class RuleTests : AppTestContext
         Assert.False(state.User.Identity.IsAuthenticated);
         Assert.False(Storage.Items.ContainsKey("authToken"));
         Assert.Null(Get<HttpClient>().DefaultRequestHeaders.Authorization);
+    }
+
+    [Fact]
+    public async Task ACallMadeWithNoStoredTokenGetsTheApisRefusal()
+    {
+        Assert.Equal(401, (await Get<ICertService>().GetCertList(1, 15, "")).Code);
+        Assert.Equal(401, (await Get<ISystemUserService>().GetUserList(1, 15, "")).Code);
     }
 
     [Fact]

@@ -53,9 +53,9 @@ namespace NET6.UI.Services.CertService
         /// <returns></returns>
         public async Task<JsonView> AddCert(CertDto inputDto)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             // Replace removes any double quotes around the stored string so only the token goes
-            // into the header; a null token throws NullReferenceException here.
+            // into the header; the ?? "" means Replace never runs on null when nothing is stored.
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             return await (await _http.PostAsJsonAsync(apiUri, inputDto)).Content.ReadFromJsonAsync<JsonView>();
         }
@@ -69,7 +69,7 @@ namespace NET6.UI.Services.CertService
         /// <returns></returns>
         public async Task<JsonView> GetCertList(int page, int size, string keyword)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             // Paging travels in the query string, so page 2 with size 10 requests
             // apiUri?page=2&size=10.
@@ -83,7 +83,7 @@ namespace NET6.UI.Services.CertService
         /// <returns></returns>
         public async Task<JsonView> GetCertById(string id)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             // The id is appended unencoded as one more path segment.
             return await (await _http.GetAsync(apiUri + "/" + id)).Content.ReadFromJsonAsync<JsonView>();
@@ -97,7 +97,7 @@ namespace NET6.UI.Services.CertService
         /// <returns></returns>
         public async Task<JsonView> UpdateCert(string id, CertDto input)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             // Update is a PUT to apiUri/{id} carrying the whole CertDto as JSON.
             return await (await _http.PutAsJsonAsync(apiUri + "/" + id, input)).Content.ReadFromJsonAsync<JsonView>();
@@ -110,7 +110,7 @@ namespace NET6.UI.Services.CertService
         /// <returns></returns>
         public async Task<JsonView> DelCert(string id)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             // Delete goes to apiUri/{id}, and the reply body is still read as a JsonView whatever
             // the status.

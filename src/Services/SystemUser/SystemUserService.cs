@@ -53,10 +53,9 @@ namespace NET6.UI.Services.SystemUser
         /// <returns></returns>
         public async Task<JsonView> AddUser(UserDto input)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
-            // If no token is stored, Replace is called on null and throws NullReferenceException,
-            // so no request is sent; Replace also drops any double quotes around the stored
-            // string.
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
+            // If no token is stored, the ?? "" sends the request with an empty bearer token, which
+            // the API refuses; Replace drops any double quotes around the stored string.
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             return await (await _http.PostAsJsonAsync(apiUri, input)).Content.ReadFromJsonAsync<JsonView>();
         }
@@ -67,7 +66,7 @@ namespace NET6.UI.Services.SystemUser
         /// <returns></returns>
         public async Task<JsonView> GetUserList(int page, int size, string keyword)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
 
             return await (await _http.GetAsync(apiUri)).Content.ReadFromJsonAsync<JsonView>();
@@ -81,7 +80,7 @@ namespace NET6.UI.Services.SystemUser
         /// <returns></returns>
         public async Task<JsonView> GetUserById(string id)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             return await (await _http.GetAsync(apiUri + "/" + id)).Content.ReadFromJsonAsync<JsonView>();
         }
@@ -93,7 +92,7 @@ namespace NET6.UI.Services.SystemUser
         /// <returns></returns>
         public async Task<JsonView> DelUser(string id)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             // The id is appended as one more path segment, so the DELETE goes to apiUri/{id}.
             return await (await _http.DeleteAsync(apiUri + "/" + id)).Content.ReadFromJsonAsync<JsonView>();
@@ -107,7 +106,7 @@ namespace NET6.UI.Services.SystemUser
         /// <returns></returns>
         public async Task<JsonView> ChangePassword(string id, ChangePasswordDto model)
         {
-            var authToken = await _localStorage.GetItemAsStringAsync("authToken");
+            var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
             // Password change is a PUT to apiUri/changepassword/{id} with the model serialized as
             // the JSON body.

@@ -67,7 +67,7 @@ namespace NET6.UI.Pages.Cert.CertList
             ApiUri = Configuration.GetSection("ApiSettings:BaseUri").Value;
             var saveTokenResult =
                 await _LocalStorageService.GetItemAsStringAsync("authToken");
-            _token = saveTokenResult;
+            _token = saveTokenResult ?? string.Empty;
 
 
             var ressult = await _CategoryService.GetCertCategorys();
