@@ -195,6 +195,11 @@ public class JobTests : AppTestContext
             new[] { new DateTime(2026, 10, 1), new DateTime(2026, 11, 1) }));
         Button(page, "Search").Click();
         page.WaitForAssertion(() => Assert.Equal(new[] { "D-NOV" }, FirstCells(page)));
+
+        // The session's token is gone, so the API refuses the next search and sends no data.
+        Get<HttpClient>().DefaultRequestHeaders.Authorization = null;
+        Button(page, "Search").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tbody tr.ant-table-row")));
     }
 
     [Fact]

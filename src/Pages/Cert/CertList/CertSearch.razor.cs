@@ -85,9 +85,9 @@ namespace NET6.UI.Pages.Cert.CertList
             JsonView jsonView = await _CertService.QueryCert(new QueryDto() { CategoryIds = _model.Categories?.ToArray(), DateTimes = _model.DateTimes });
 
             // The string form of Data is parsed with the case-insensitive options and the date
-            // converter declared above.
+            // converter declared above; a reply without data gives no rows.
             CertViews = JsonSerializer
-                .Deserialize<CertView[]>(jsonView.Data?.ToString(), JsonSerializerOptions).ToArray();
+                .Deserialize<CertView[]>(jsonView.Data?.ToString() ?? "[]", JsonSerializerOptions).ToArray();
             StateHasChanged();
         }
 
