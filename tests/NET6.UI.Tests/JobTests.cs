@@ -139,7 +139,9 @@ public class JobTests : AppTestContext
     [Fact]
     public async Task CertificatesArePagedEditedDeletedAndAScanUploadShowsItsPreview()
     {
-        await SignIn();
+        var user = await SignIn();
+        // The token kept in its serialized, quoted form, as the other readers of it allow.
+        Storage.Items["authToken"] = "\"" + user.AccessToken + "\"";
         IRenderedComponent<IComponent> empty = Render<CertList>();
         OpenModal(empty, "Add");
         empty.WaitForAssertion(() => Assert.NotEmpty(empty.FindComponents<Select<string, CertCategoryView>>()));
@@ -170,6 +172,8 @@ public class JobTests : AppTestContext
 
         OpenModal(page, "Add");
         var upload = page.FindComponent<Upload>().Instance;
+        Assert.True(upload.BeforeUpload(new UploadFileItem { Type = "image/png", Size = 1000 }));
+        Assert.Equal("Bearer " + user.AccessToken, ((CertList)page.Instance).UploadHeader["Authorization"]);
         foreach (var state in new[] { UploadState.Uploading, UploadState.Success })
         {
             var file = new UploadFileItem { State = state, Response = state == UploadState.Success ? "{\"code\":200,\"data\":[\"/upload/default/new.png\"]}" : null };

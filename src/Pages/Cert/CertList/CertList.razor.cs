@@ -124,7 +124,7 @@ namespace NET6.UI.Pages.Cert.CertList
         {
             if (!UploadHeader.ContainsKey("Authorization"))
             {
-                UploadHeader.Add("Authorization", "Bearer " + _token);
+                UploadHeader.Add("Authorization", "Bearer " + _token.Replace("\"", ""));
             }
             var isJpgOrPng = file.Type == "image/jpeg" || file.Type ==
             "image/png" || file.Type == "application/pdf";
