@@ -2,8 +2,9 @@
  * Stand-in for the certificate system's web API, which can't be had here: a minimal ASP.NET Core
  * app on http://localhost:5100 that keeps its data in memory for the life of the process. It
  * signs users in with signed bearer tokens, keeps certificate categories, certificates and users,
- * searches and queries certificates, and saves and serves uploaded scans. Every endpoint but
- * sign-in, refresh and the public certificate search needs a valid, unexpired bearer token.
+ * lists certificates and users by keyword, searches and queries certificates, and saves and
+ * serves uploaded scans. Every endpoint but sign-in, refresh and the public certificate search
+ * needs a valid, unexpired bearer token.
  * Requests are handled one at a time, so the in-memory lists need no locks.
  */
 using System.Buffers.Text;
@@ -108,10 +109,12 @@ certs.MapPost("/", (CertDto dto, Store store) =>
     store.Certs.Add(cert);
     return Ok(cert);
 });
-certs.MapGet("/", (int? page, int? size, Store store) =>
+static bool Has(string keyword, params string[] values) => string.IsNullOrEmpty(keyword) || values.Any(v => v?.Contains(keyword) == true);
+certs.MapGet("/", (int? page, int? size, string keyword, Store store) =>
 {
     var pageSize = Math.Max(size ?? 15, 1);
-    return Ok(store.Certs.Skip((Math.Max(page ?? 1, 1) - 1) * pageSize).Take(pageSize).ToList(), store.Certs.Count);
+    var found = store.Certs.Where(c => Has(keyword, c.CertNo, c.OwnerName, c.OwnerId)).ToList();
+    return Ok(found.Skip((Math.Max(page ?? 1, 1) - 1) * pageSize).Take(pageSize).ToList(), found.Count);
 });
 certs.MapGet("/{id}", (string id, Store store) =>
     store.Certs.Find(c => c.Id == id) is { } cert ? Ok(cert) : Reply(404, "No certificate has this id."));
@@ -144,7 +147,11 @@ users.MapPost("/", (UserDto dto, Store store) =>
     store.Users.Add(user);
     return Ok(View(user));
 });
-users.MapGet("/", (Store store) => Ok(store.Users.Select(View).ToList(), store.Users.Count));
+users.MapGet("/", (string keyword, Store store) =>
+{
+    var found = store.Users.Where(u => Has(keyword, u.UserName, u.Nickname)).Select(View).ToList();
+    return Ok(found, found.Count);
+});
 users.MapGet("/{id}", (string id, Store store) =>
     store.Users.Find(u => u.Id == id) is { } user ? Ok(View(user)) : Reply(404, "No user has this id."));
 users.MapDelete("/{id}", (string id, Store store) =>

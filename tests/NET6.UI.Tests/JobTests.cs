@@ -166,6 +166,7 @@ public class JobTests : AppTestContext
         await page.InvokeAsync(() => page.FindComponents<Popconfirm>()[0].Instance.OnConfirm.InvokeAsync());
         page.WaitForAssertion(() => Assert.DoesNotContain("C16", FirstCells(page)));
         Assert.Equal(16, (await Get<ICertService>().GetCertList(1, 100, "")).Count);
+        Assert.Equal(1, (await Get<ICertService>().GetCertList(1, 100, "C07")).Count);
         Button(page, "Edit").Click();
         page.WaitForAssertion(() => Assert.Equal("C17", page.Find(".ant-modal input").GetAttribute("value")));
         Assert.Empty(page.FindAll(".ant-modal img"));
@@ -252,6 +253,7 @@ public class JobTests : AppTestContext
         await page.InvokeAsync(() => page.FindComponents<Popconfirm>()[2].Instance.OnConfirm.InvokeAsync());
         page.WaitForAssertion(() => Assert.Equal(new[] { "admin", "carol" }, FirstCells(page)));
         Assert.Equal(200, (await Get<NET6.UI.Services.Auth.IAuthService>().Login(new LoginDto { LoginName = "carol", Password = "123456" })).code);
+        Assert.Equal(1, (await Get<NET6.UI.Services.SystemUser.ISystemUserService>().GetUserList(1, 15, "carol")).Count);
     }
 
     [Fact]

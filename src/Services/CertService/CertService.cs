@@ -71,9 +71,9 @@ namespace NET6.UI.Services.CertService
         {
             var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
-            // Paging travels in the query string, so page 2 with size 10 requests
-            // apiUri?page=2&size=10.
-            return await (await _http.GetAsync($"{apiUri}?page={page}&size={size}")).Content.ReadFromJsonAsync<JsonView>();
+            // Paging and the keyword travel in the query string, so page 2 with size 10 and keyword
+            // "C-1" requests apiUri?page=2&size=10&keyword=C-1.
+            return await (await _http.GetAsync($"{apiUri}?page={page}&size={size}&keyword={Uri.EscapeDataString(keyword)}")).Content.ReadFromJsonAsync<JsonView>();
         }
 
         /// <summary>

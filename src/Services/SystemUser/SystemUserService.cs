@@ -69,7 +69,8 @@ namespace NET6.UI.Services.SystemUser
             var authToken = await _localStorage.GetItemAsStringAsync("authToken") ?? "";
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken.Replace("\"", ""));
 
-            return await (await _http.GetAsync(apiUri)).Content.ReadFromJsonAsync<JsonView>();
+            // Only the keyword is sent: the user list pages its rows itself, so it asks for them all.
+            return await (await _http.GetAsync(apiUri + "?keyword=" + Uri.EscapeDataString(keyword))).Content.ReadFromJsonAsync<JsonView>();
 
         }
 
