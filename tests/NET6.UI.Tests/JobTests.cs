@@ -14,6 +14,7 @@ using NET6.UI.Pages.Cert.CertList;
 using NET6.UI.Pages.Exception;
 using NET6.UI.Pages.SysUser.UserList;
 using NET6.UI.Pages.User;
+using NET6.UI.Services.CategoryService;
 using NET6.UI.Services.CertService;
 using Xunit;
 
@@ -134,6 +135,12 @@ public class JobTests : AppTestContext
 
         await page.InvokeAsync(() => page.FindComponents<Popconfirm>()[0].Instance.OnConfirm.InvokeAsync());
         page.WaitForAssertion(() => Assert.Equal(new[] { "Licence B" }, FirstCells(page)));
+
+        // Someone else deletes it first, so this delete fails.
+        var messages = Render<AntContainer>();
+        await Get<ICategoryService>().DelCertCategory((await Get<ICategoryService>().GetCertCategorys()).data[0].Id);
+        await page.InvokeAsync(() => page.FindComponents<Popconfirm>()[0].Instance.OnConfirm.InvokeAsync());
+        messages.WaitForAssertion(() => Assert.Contains("Delete category fail.", messages.Markup));
     }
 
     [Fact]

@@ -210,7 +210,7 @@ public class CertCategoryList : ComponentBase
 
     #region Del
 
-    private async void Delete(string contextId)
+    private async Task Delete(string contextId)
     {
         var result = await CategoryService.DelCertCategory(contextId);
 
@@ -218,7 +218,7 @@ public class CertCategoryList : ComponentBase
         {
             await GetCategoryList();
         }
-        await _message.Info("Delete category success.");
+        await _message.Info(result.Code == 200 ? "Delete category success." : "Delete category fail.");
     }
 
     #endregion Del
