@@ -661,7 +661,7 @@ namespace NET6.UI.Pages.Cert.CertList
                 builder.AddAttribute(6, "Spin", loading);
                 builder.AddAttribute(7, "Type", loading ? "Loading" : "plus");
                 builder.CloseComponent();
-                builder.AddMarkupContent(8, "<div className=\"ant-upload-text\">Upload</div>");
+                builder.AddMarkupContent(8, "<div class=\"ant-upload-text\">Upload</div>");
                 builder.CloseElement();
             }
         }

@@ -38,6 +38,10 @@ namespace NET6.UI.Pages.SysUser.UserList
         {
             await GetUsers();
             _currentUser = await _LocalStorageService.GetItemAsync<NET6.Domain.ViewModels.LoginView>("loginUser");
+            if (_currentUser == null)
+            {
+                return;
+            }
             JsonView userResult = await _SystemUserService.GetUserById(_currentUser.Id);
             _loginUser = JsonSerializer.Deserialize<NET6.Domain.ViewModels.UserView>(userResult.Data.ToString(), new JsonSerializerOptions
             {
