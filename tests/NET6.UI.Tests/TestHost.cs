@@ -105,7 +105,10 @@ public class AppTestContext : BunitContext
 
     protected override void Dispose(bool disposing)
     {
-        base.Dispose(disposing);
+        // On the renderer's dispatcher the components are disposed before the services are, as in
+        // the browser; from the test's thread they would still be unsubscribing from Ant Design's
+        // DOM event store while its listener service walks that store.
+        Renderer.Dispatcher.InvokeAsync(() => base.Dispose(disposing)).GetAwaiter().GetResult();
         Api.Dispose();
     }
 
