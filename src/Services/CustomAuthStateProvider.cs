@@ -1,8 +1,8 @@
 /*
  * Builds the user's authentication state from the token kept in browser storage under "authToken".
- * The token's middle segment is base64url-decoded and each top-level JSON property becomes one claim.
- * If that works, the token is also set as the bearer header on the shared HttpClient. If it fails,
- * the stored token is deleted and an anonymous identity is returned. Every call raises the
+ * The token's middle segment is base64url-decoded and each top-level JSON property becomes one
+ * claim. If that works, the token is also set as the bearer header on the shared HttpClient. If it
+ * fails, the stored token is deleted and an anonymous identity is returned. Every call raises the
  * state-changed notification with the result it returns.
  */
 using System;
