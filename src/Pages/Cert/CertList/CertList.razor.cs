@@ -67,7 +67,7 @@ namespace NET6.UI.Pages.Cert.CertList
             ApiUri = Configuration.GetSection("ApiSettings:BaseUri").Value;
             var saveTokenResult =
                 await _LocalStorageService.GetItemAsStringAsync("authToken");
-            _token = saveTokenResult ?? string.Empty;
+            _token = (saveTokenResult ?? string.Empty).Replace("\"", "");
 
 
             var ressult = await _CategoryService.GetCertCategorys();
@@ -124,7 +124,7 @@ namespace NET6.UI.Pages.Cert.CertList
         {
             if (!UploadHeader.ContainsKey("Authorization"))
             {
-                UploadHeader.Add("Authorization", "Bearer " + _token.Replace("\"", ""));
+                UploadHeader.Add("Authorization", "Bearer " + _token);
             }
             var isJpgOrPng = file.Type == "image/jpeg" || file.Type ==
             "image/png" || file.Type == "application/pdf";
