@@ -21,7 +21,7 @@ namespace NET6.UI.Services
 
         private readonly Random _random = new();
 
-        public Task<string> GetCaptchaAsync(string modile)
+        public Task<string> GetCaptchaAsync(string mobile)
         {
             // Next(0, 9999) returns 0 to 9998, and PadLeft pads it to four digits, so 42 becomes
             // "0042".

@@ -11,7 +11,7 @@ namespace NET6.UI.Services
     public interface IAccountService
     {
         Task LoginAsync(LoginParamsType model);
-        Task<string> GetCaptchaAsync(string modile);
+        Task<string> GetCaptchaAsync(string mobile);
     }
 
     public interface IUserService

@@ -44,7 +44,7 @@ public class CertCategoryList : ComponentBase
     [Inject]
     protected NavigationManager NavigationManager { get; set; }
 
-    public Uri apiUir { get; set; } = new("/");
+    public Uri apiUri { get; set; } = new("/");
 
     public string msg { get; set; } = "init:";
 
@@ -61,7 +61,7 @@ public class CertCategoryList : ComponentBase
 
     private async Task GetCategoryList(bool retried = false)
     {
-        apiUir = new Uri(Configuration.GetSection("ApiSettings:BaseUri").Value + "/api/category");
+        apiUri = new Uri(Configuration.GetSection("ApiSettings:BaseUri").Value + "/api/category");
 
         //add Authorization Items
         var token = await LocalStorageService.GetItemAsStringAsync("authToken");
@@ -75,7 +75,7 @@ public class CertCategoryList : ComponentBase
             await LocalStorageService.RemoveItemAsync("authToken");
         }
 
-        var response = await HttpClient.GetAsync(apiUir);
+        var response = await HttpClient.GetAsync(apiUri);
         if (response.IsSuccessStatusCode)
         {
             var data = await response.Content.ReadFromJsonAsync<ResponseView<List<CertCategoryView>>>();

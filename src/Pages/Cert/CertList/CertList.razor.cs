@@ -70,8 +70,8 @@ namespace NET6.UI.Pages.Cert.CertList
             _token = (saveTokenResult ?? string.Empty).Replace("\"", "");
 
 
-            var ressult = await _CategoryService.GetCertCategorys();
-            _categoryList = ressult.data;
+            var result = await _CategoryService.GetCertCategorys();
+            _categoryList = result.data;
             _items =
                    _categoryList?.Select(p => p.CategoryName)
                              .Distinct()
@@ -149,7 +149,7 @@ namespace NET6.UI.Pages.Cert.CertList
                 var response = fileinfo.File.GetResponse<JsonView>(null);
 
                 _message.Info(response.Data.ToString());
-                imageUrl = ApiUri + getImgae(response.Data.ToString());
+                imageUrl = ApiUri + getImage(response.Data.ToString());
                 model.CertUir = response.Data?.ToString();
             }
 
@@ -251,7 +251,7 @@ namespace NET6.UI.Pages.Cert.CertList
                 _editModel.Status = model.Status;
 
                 _editModel.CertUir = model.CertUir;
-                EditImageUri = string.IsNullOrEmpty(model.CertUir) ? string.Empty : ApiUri + getImgae(model.CertUir);
+                EditImageUri = string.IsNullOrEmpty(model.CertUir) ? string.Empty : ApiUri + getImage(model.CertUir);
             }
 
             _editVisible = true;
@@ -259,7 +259,7 @@ namespace NET6.UI.Pages.Cert.CertList
 
 
 
-        private string getImgae(string? certCertUir)
+        private string getImage(string? certCertUir)
         {
             return certCertUir.Replace("[", "").Replace("]", "").Replace("\"", "");
         }
@@ -323,7 +323,7 @@ namespace NET6.UI.Pages.Cert.CertList
                 if (fileinfo.File.State == UploadState.Success)
                 {
                     var response = fileinfo.File.GetResponse<JsonView>(null);
-                    EditImageUri = ApiUri + getImgae(response.Data.ToString());
+                    EditImageUri = ApiUri + getImage(response.Data.ToString());
                     _editModel.CertUir = response.Data?.ToString();
                 }
 
