@@ -50,7 +50,7 @@ public class CertCategoryList : ComponentBase
 
     #endregion Items
 
-    #region UserList
+    #region CategoryList
 
     public CertCategoryView[] CertCategoryViews { get; set; }
 
@@ -97,7 +97,7 @@ public class CertCategoryList : ComponentBase
         }
     }
 
-    #endregion UserList
+    #endregion CategoryList
 
     #region Edit
 

@@ -138,7 +138,7 @@ namespace NET6.UI.Pages.User
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "div");
-            builder.AddAttribute(1, "class", "main__b__0");
+            builder.AddAttribute(1, "class", "main");
             builder.AddAttribute(2, "b-bi6sau25u1", true);
             builder.OpenElement(4, "div");
             builder.AddAttribute(5, "class", "login");
