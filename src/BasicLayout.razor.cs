@@ -54,8 +54,7 @@ public class BasicLayout : LayoutComponentBase
         await base.OnInitializedAsync();
         // The path is relative to the HttpClient base address set in Program, so the file is
         // fetched from the app's own host.
-        var menuData = await HttpClient.GetFromJsonAsync<MenuDataItem[]>("data/menu.json");
-        _menuData = menuData;
+        _menuData = await HttpClient.GetFromJsonAsync<MenuDataItem[]>("data/menu.json");
         if (!await _authService.IsUserAuthenticated())
         {
             navigationManager.NavigateTo("user/login");

@@ -250,7 +250,7 @@ public class CertCategoryList : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<Table<CertCategoryView>>(5);
-        builder.AddAttribute(6, "DataSource", (IEnumerable<CertCategoryView>)CertCategoryViews);
+        builder.AddAttribute(6, "DataSource", CertCategoryViews);
         builder.AddAttribute(7, "ChildContent", (RenderFragment<CertCategoryView>)(item => tableBuilder => BuildTableColumns(tableBuilder, item)));
         builder.CloseComponent();
 

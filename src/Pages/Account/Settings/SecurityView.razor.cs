@@ -11,7 +11,6 @@ using NET6.Domain.Dtos;
 using NET6.Domain.ViewModels;
 using NET6.UI.Models;
 using NET6.UI.Services.SystemUser;
-using OneOf;
 
 namespace NET6.UI.Pages.Account.Settings
 {
@@ -37,14 +36,14 @@ namespace NET6.UI.Pages.Account.Settings
             // branch.
             if (result.Code == 200)
             {
-                await _Message.Success(OneOf<string, RenderFragment, MessageConfig>.FromT0("password is changed."));
+                await _Message.Success("password is changed.");
                 // A fresh model replaces the bound one, so the form starts empty after success; on
                 // failure the typed values stay.
                 _model = new ChangePasswordDto();
             }
             else
             {
-                await _Message.Error(OneOf<string, RenderFragment, MessageConfig>.FromT0("password is not change,username or password is not correct."));
+                await _Message.Error("password is not change,username or password is not correct.");
             }
         }
     }

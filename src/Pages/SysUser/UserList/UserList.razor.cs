@@ -105,8 +105,7 @@ namespace NET6.UI.Pages.SysUser.UserList
             }
             else
             {
-                string msg = result.Msg ?? "delete user fail.";
-                await _Message.Error(msg);
+                await _Message.Error(result.Msg ?? "delete user fail.");
             }
 
         }
@@ -163,7 +162,7 @@ namespace NET6.UI.Pages.SysUser.UserList
             builder.CloseComponent();
 
             builder.OpenComponent<Table<UserView>>(46);
-            builder.AddAttribute(47, "DataSource", (IEnumerable<UserView>)UserViews);
+            builder.AddAttribute(47, "DataSource", UserViews);
             builder.AddAttribute(48, "ChildContent", (RenderFragment<UserView>)(context => tableBuilder =>
             {
                 tableBuilder.OpenComponent<PropertyColumn<UserView, string>>(50);
