@@ -6,32 +6,33 @@
 using System.ComponentModel.DataAnnotations;
 using AntDesign.ProLayout;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 
 namespace NET6.UI.Pages.Exception;
 
 [Route("/exception/500")]
 public class ServerErrorPage : ComponentBase
 {
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<global::AntDesign.Result>(0);
-        __builder.AddAttribute(1, "Status", "500");
-        __builder.AddAttribute(2, "Title", "500");
-        __builder.AddAttribute(3, "SubTitle", "Sorry, something went wrong.");
+        builder.OpenComponent<AntDesign.Result>(0);
+        builder.AddAttribute(1, "Status", "500");
+        builder.AddAttribute(2, "Title", "500");
+        builder.AddAttribute(3, "SubTitle", "Sorry, something went wrong.");
         // Extra takes a render fragment, so the button is built by its own nested builder; the
         // markup strings around it add only line breaks and indentation.
-        __builder.AddAttribute(4, "Extra", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.AddMarkupContent(5, "\r\n        ");
-            __builder2.OpenComponent<global::AntDesign.Button>(6);
-            __builder2.AddAttribute(7, "Type", "primary");
-            __builder2.AddAttribute(8, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddContent(9, "Back Home");
+        builder.AddAttribute(4, "Extra", (RenderFragment)((extra) => {
+            extra.AddMarkupContent(5, "\r\n        ");
+            extra.OpenComponent<AntDesign.Button>(6);
+            extra.AddAttribute(7, "Type", "primary");
+            extra.AddAttribute(8, "ChildContent", (RenderFragment)((button) => {
+                button.AddContent(9, "Back Home");
                 }
             ));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(10, "\r\n    ");
+            extra.CloseComponent();
+            extra.AddMarkupContent(10, "\r\n    ");
             }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }
