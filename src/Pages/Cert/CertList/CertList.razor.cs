@@ -85,7 +85,7 @@ namespace NET6.UI.Pages.Cert.CertList
 
             _Client.DefaultRequestHeaders.Authorization =
                  new AuthenticationHeaderValue("Bearer",
-                     _token.Replace("\"", ""));
+                     _token);
             var result = await _CertService.GetCertList(_PageIndex, _PageSize, Keyword);
             _Total = result.Count.GetValueOrDefault();
             CertViews = JsonSerializer.Deserialize<CertView[]>(result.Data.ToString(), JsonSerializerOptions).ToArray();
